@@ -111,7 +111,7 @@ namespace Velretra.MireZo.UI.Upload
             {
                 _shellService.SendBalloonMessage(
                     title: "Velretra",
-                    message: Resources.UploaderCopiedFileUrl);
+                    content: Resources.UploaderCopiedFileUrl);
             }
         }
 

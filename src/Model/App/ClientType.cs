@@ -1,0 +1,10 @@
+namespace Velretra.MireZo.Model.App
+{
+    public enum ClientType
+    {
+        None,
+        Gyazowin,
+        Teams,
+        GyazowinAndTeams,
+    }
+}

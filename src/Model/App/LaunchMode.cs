@@ -1,0 +1,14 @@
+namespace Velretra.MireZo.Model.App
+{
+    public enum LaunchMode
+    {
+        Normal,
+        Balloon,
+        Option,
+        StartResident,
+        ContextMenuOn,
+        ContextMenuOff,
+        UploadFile,
+        UploadFileTeams,
+    }
+}

@@ -1,0 +1,6 @@
+namespace Velretra.MireZo.Model.Event
+{
+    public class ShortcutSettingUpdatedEvent
+    {
+    }
+}
