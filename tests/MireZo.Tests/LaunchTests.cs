@@ -94,7 +94,7 @@ namespace Velretra.MireZo.Tests
 
             TestEnvironment.WriteStandInProgram(appDir, ClientAppDetector.ExeFileNameStandard);
             var both = detector.Detect();
-            Assert.Equal(ClientType.GyazowinAndTeams, both.Type);
+            Assert.Equal(ClientType.StandardAndTeams, both.Type);
             Assert.True(both.IsTeamsInstalled);
         }
 
@@ -125,16 +125,17 @@ namespace Velretra.MireZo.Tests
             using (var second = new Station())
             {
                 running.SettingStore.StoreOpenBrowser(false);
-                running.Start(LaunchMode.Normal);
                 var file = Path.Combine(second.AppDir, "shot.png");
                 File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
                 var uploaded = 0;
                 running.Uploader.OnUploaded += (_, __) => uploaded++;
+                running.Start(LaunchMode.UploadFile, file);
 
                 // The second copy relays the path, then shuts down, which needs WPF.
                 Assert.ThrowsAny<System.Exception>(() => second.Start(LaunchMode.UploadFileTeams, file));
 
-                TestEnvironment.WaitUntil(() => uploaded == 1);
+                TestEnvironment.WaitUntil(() => uploaded == 2);
+                Assert.Single(Directory.GetFiles(running.UploadDir));
                 Assert.Single(Directory.GetFiles(Path.Combine(running.UploadDir, "teams")));
                 Assert.Empty(Directory.GetFiles(second.UploadDir, "*", SearchOption.AllDirectories));
             }

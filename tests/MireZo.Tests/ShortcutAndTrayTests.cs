@@ -15,6 +15,7 @@ namespace Velretra.MireZo.Tests
 {
     public class ShortcutAndTrayTests
     {
+        private const string Capture = ClientAppDetector.ExeFileNameStandard;
         private const ModifierKeys CtrlShift = ModifierKeys.Control | ModifierKeys.Shift;
         private const ModifierKeys CtrlAltShift = ModifierKeys.Control | ModifierKeys.Alt | ModifierKeys.Shift;
 
@@ -38,8 +39,8 @@ namespace Velretra.MireZo.Tests
                 TestEnvironment.WaitUntil(() => TestEnvironment.Launched(station.AppDir).Length == 3);
                 Assert.Equal(new[]
                 {
-                    "Gyazowin.exe /origin=ShortcutKey",
-                    "Gyazowin.exe /origin=ShortcutKey",
+                    $"{Capture} /origin=ShortcutKey",
+                    $"{Capture} /origin=ShortcutKey",
                     "VelretraGif.exe /origin=ShortcutKey /invert_open_browser",
                 }, TestEnvironment.Launched(station.AppDir).OrderBy(line => line));
             }
@@ -60,7 +61,7 @@ namespace Velretra.MireZo.Tests
                 station.ShortcutKeyManager.OnKeyPressed(Key.C, CtrlShift);
 
                 TestEnvironment.WaitUntil(() => TestEnvironment.Launched(station.AppDir).Length == 2);
-                Assert.Equal("Gyazowin.exe /origin=ShortcutKey /invert_open_browser /fullscreen", TestEnvironment.Launched(station.AppDir)[0]);
+                Assert.Equal($"{Capture} /origin=ShortcutKey /invert_open_browser /fullscreen", TestEnvironment.Launched(station.AppDir)[0]);
             }
         }
 
@@ -110,6 +111,33 @@ namespace Velretra.MireZo.Tests
                 Assert.Equal("Ctrl + Shift + R", Item(Resources.TasktrayCaptureInstantReplay).ShortcutKeyDisplayString);
                 Assert.False(Item(Resources.TasktrayDisplayUploadStatus).Visible);
                 menu.Close();
+
+                TestEnvironment.WriteStandInProgram(station.AppDir, ClientAppDetector.ExeFileNameStandard);
+                TestEnvironment.WriteStandInProgram(station.AppDir, "VelretraGif.exe");
+                Item(Resources.TasktrayCaptureImage).PerformClick();
+                Item(Resources.TasktrayCaptureInstantReplay).PerformClick();
+                TestEnvironment.WaitUntil(() => TestEnvironment.Launched(station.AppDir).Length == 2);
+                Assert.Equal(new[] { $"{Capture} /origin=TaskTray", "VelretraGif.exe /instant_replay /origin=TaskTray" }, TestEnvironment.Launched(station.AppDir).OrderBy(line => line));
+            }
+        }
+
+        [Fact]
+        public void ShortcutKeysKeptInTheOldFormAreMovedOnce()
+        {
+            using (var oldKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Velretra\MireZo\ShortcutKey"))
+            {
+                oldKey.SetValue("CaptureImageKey", (int)Key.P);
+                oldKey.SetValue("CaptureImageModifiers", (int)ModifierKeys.Alt);
+            }
+            using (var station = new Station(ClientAppDetector.ExeFileNameStandard))
+            {
+                station.Start(LaunchMode.Normal);
+
+                Assert.Equal("Alt + P", station.ShortcutKeyStore.LoadCaptureImageShortcutKey().ToString());
+                Assert.Null(station.ShortcutKeyStore.LoadCaptureGifShortcutKey());
+                Assert.Null(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Velretra\MireZo\ShortcutKey"));
+                Assert.True(station.ShortcutKeyManager.OnKeyPressed(Key.P, ModifierKeys.Alt));
+                Assert.False(station.ShortcutKeyManager.OnKeyPressed(Key.C, CtrlShift));
             }
         }
 

@@ -31,24 +31,25 @@ using Xunit;
 namespace Velretra.MireZo.Tests
 {
     /// <summary>
-    /// Stands in for the WPF dispatcher: one thread runs the posted work. What an async void
-    /// handler throws is kept, since AppViewModel's shutdown needs WPF, which Mono lacks.
+    /// Stands in for the WPF dispatcher: one STA thread runs the posted work. What an async void
+    /// handler throws is dropped, since AppViewModel's shutdown needs WPF, which Mono lacks.
     /// </summary>
     public sealed class TestDispatcher : SynchronizationContext
     {
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
-        public ConcurrentQueue<Exception> Errors { get; } = new ConcurrentQueue<Exception>();
 
         public TestDispatcher()
         {
-            new Thread(() =>
+            var thread = new Thread(() =>
             {
                 SetSynchronizationContext(this);
                 foreach (var action in _queue.GetConsumingEnumerable())
                 {
-                    try { action(); } catch (Exception e) { Errors.Enqueue(e); }
+                    try { action(); } catch (Exception) { }
                 }
-            }) { IsBackground = true }.Start();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
         }
 
         public override void Post(SendOrPostCallback d, object state) => _queue.Add(() => d(state));

@@ -35,7 +35,7 @@ namespace Velretra.MireZo.Model.App
 
             return new ClientInfo
             {
-                Type = hasStandard && hasTeams ? ClientType.GyazowinAndTeams : hasTeams ? ClientType.Teams : ClientType.Gyazowin,
+                Type = hasStandard && hasTeams ? ClientType.StandardAndTeams : hasTeams ? ClientType.Teams : ClientType.Gyazowin,
                 Version = FileVersionInfo.GetVersionInfo(hasTeams ? teamsPath : standardPath).FileVersion,
             };
         }

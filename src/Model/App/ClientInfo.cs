@@ -4,6 +4,6 @@ namespace Velretra.MireZo.Model.App
     {
         public ClientType Type { get; set; }
         public string Version { get; set; }
-        public bool IsTeamsInstalled => Type == ClientType.Teams || Type == ClientType.GyazowinAndTeams;
+        public bool IsTeamsInstalled => Type == ClientType.Teams || Type == ClientType.StandardAndTeams;
     }
 }

@@ -5,6 +5,6 @@ namespace Velretra.MireZo.Model.App
         None,
         Gyazowin,
         Teams,
-        GyazowinAndTeams,
+        StandardAndTeams,
     }
 }

@@ -44,26 +44,13 @@ namespace Velretra.MireZo.Model.Service
         }
 
         /// <summary>
-        /// The clipboard needs an STA thread, so the text is set from one of its own.
+        /// Called on the UI thread, which the clipboard needs; Clipboard.SetText retries while
+        /// another program holds the clipboard.
         /// </summary>
         public Task SetClipboardText(string text)
         {
-            var completion = new TaskCompletionSource<bool>();
-            var thread = new Thread(() =>
-            {
-                try
-                {
-                    Clipboard.SetText(text);
-                    completion.SetResult(true);
-                }
-                catch (Exception e)
-                {
-                    completion.SetException(e);
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            return completion.Task;
+            Clipboard.SetText(text);
+            return Task.CompletedTask;
         }
 
         public Task LaunchVelretra(LaunchOrigin launchOrigin, bool invertOpenBrowser = false, bool captureFullscreen = false, CancellationToken cancellationToken = default)
