@@ -26,6 +26,7 @@ namespace Velretra.MireZo.UI.App.ProcessWatch
 
         private readonly HashSet<string> _gameProcessNames;
         private readonly TimeSpan _pollInterval;
+        private readonly object _timerLock = new object();
         private Dictionary<int, string> _knownGameProcesses;
         private SynchronizationContext _synchronizationContext;
         private Timer _timer;
@@ -50,10 +51,17 @@ namespace Velretra.MireZo.UI.App.ProcessWatch
             _timer = new Timer(_ => Poll(), null, _pollInterval, Timeout.InfiniteTimeSpan);
         }
 
+        /// <summary>
+        /// Taken under the same lock as the re-arm in Poll, so a poll that is running stops
+        /// instead of re-arming a disposed timer.
+        /// </summary>
         public void Dispose()
         {
-            _timer?.Dispose();
-            _timer = null;
+            lock (_timerLock)
+            {
+                _timer?.Dispose();
+                _timer = null;
+            }
         }
 
         private void Poll()
@@ -72,7 +80,10 @@ namespace Velretra.MireZo.UI.App.ProcessWatch
                 }
             }
             _knownGameProcesses = running;
-            _timer?.Change(_pollInterval, Timeout.InfiniteTimeSpan);
+            lock (_timerLock)
+            {
+                _timer?.Change(_pollInterval, Timeout.InfiniteTimeSpan);
+            }
         }
 
         private Dictionary<int, string> FindGameProcesses()
