@@ -118,10 +118,13 @@ namespace Velretra.MireZo.Tests
             var menuItemVisible = new List<bool>();
             _viewModel.IsUploadStatusWindowVisible.Subscribe(windowVisible.Add);
             _viewModel.IsDisplayUploadStatusContextMenuItemVisible.Subscribe(menuItemVisible.Add);
+            var bothQueued = false;
             var cancelled = false;
             _viewModel.UploadStatus.Subscribe(status =>
             {
-                if (!cancelled && status.CurrentUploadableUploadStatus?.Progress.Current > 0)
+                // A first chunk may be sent before UploadFile returns, so cancelling waits until
+                // both files are queued.
+                if (bothQueued && !cancelled && status.CurrentUploadableUploadStatus?.Progress.Current > 0)
                 {
                     cancelled = true;
                     // Hide, show again from the tray, then cancel the file in flight.
@@ -135,6 +138,7 @@ namespace Velretra.MireZo.Tests
             {
                 _viewModel.UploadFile(large, false);
                 _viewModel.UploadFile(small, false);
+                bothQueued = true;
             });
 
             TestEnvironment.WaitUntil(() => _allFilesUploaded == 1);
