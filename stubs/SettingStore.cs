@@ -48,32 +48,35 @@ namespace Velretra.Base.Setting.Store
             }
         }
 
-        public bool? LoadKeepInTaskTray() => LoadDword("KeepInTaskTray") is int value ? value != 0 : (bool?)null;
-        public void StoreKeepInTaskTray(bool value) => StoreDword("KeepInTaskTray", value ? 1 : 0);
-        public bool? LoadLaunchByPrintScreen() => LoadDword("LaunchByPrintScreen") is int value ? value != 0 : (bool?)null;
-        public void StoreLaunchByPrintScreen(bool value) => StoreDword("LaunchByPrintScreen", value ? 1 : 0);
-        public bool? LoadOpenBrowser() => LoadDword("OpenBrowser") is int value ? value != 0 : (bool?)null;
-        public void StoreOpenBrowser(bool value) => StoreDword("OpenBrowser", value ? 1 : 0);
-        public bool? LoadPlaySound() => LoadDword("PlaySound") is int value ? value != 0 : (bool?)null;
-        public void StorePlaySound(bool value) => StoreDword("PlaySound", value ? 1 : 0);
-        public bool? LoadDisplayGameStartNotification() => LoadDword("DisplayGameStartNotification") is int value ? value != 0 : (bool?)null;
-        public void StoreDisplayGameStartNotification(bool value) => StoreDword("DisplayGameStartNotification", value ? 1 : 0);
-        public bool? LoadDisplayReplayNotRunningNotification() => LoadDword("DisplayReplayNotRunningNotification") is int value ? value != 0 : (bool?)null;
-        public void StoreDisplayReplayNotRunningNotification(bool value) => StoreDword("DisplayReplayNotRunningNotification", value ? 1 : 0);
-        public bool? LoadReplayRecordSystemAudio() => LoadDword("ReplayRecordSystemAudio") is int value ? value != 0 : (bool?)null;
-        public void StoreReplayRecordSystemAudio(bool value) => StoreDword("ReplayRecordSystemAudio", value ? 1 : 0);
-        public bool? LoadReplayRecordMicAudio() => LoadDword("ReplayRecordMicAudio") is int value ? value != 0 : (bool?)null;
-        public void StoreReplayRecordMicAudio(bool value) => StoreDword("ReplayRecordMicAudio", value ? 1 : 0);
-        public bool? LoadGifRecordSystemAudio() => LoadDword("GifRecordSystemAudio") is int value ? value != 0 : (bool?)null;
-        public void StoreGifRecordSystemAudio(bool value) => StoreDword("GifRecordSystemAudio", value ? 1 : 0);
-        public bool? LoadGifRecordMicAudio() => LoadDword("GifRecordMicAudio") is int value ? value != 0 : (bool?)null;
-        public void StoreGifRecordMicAudio(bool value) => StoreDword("GifRecordMicAudio", value ? 1 : 0);
+        public bool? LoadKeepInTaskTray() => LoadBool("KeepInTaskTray");
+        public void StoreKeepInTaskTray(bool value) => StoreBool("KeepInTaskTray", value);
+        public bool? LoadLaunchByPrintScreen() => LoadBool("LaunchByPrintScreen");
+        public void StoreLaunchByPrintScreen(bool value) => StoreBool("LaunchByPrintScreen", value);
+        public bool? LoadOpenBrowser() => LoadBool("OpenBrowser");
+        public void StoreOpenBrowser(bool value) => StoreBool("OpenBrowser", value);
+        public bool? LoadPlaySound() => LoadBool("PlaySound");
+        public void StorePlaySound(bool value) => StoreBool("PlaySound", value);
+        public bool? LoadDisplayGameStartNotification() => LoadBool("DisplayGameStartNotification");
+        public void StoreDisplayGameStartNotification(bool value) => StoreBool("DisplayGameStartNotification", value);
+        public bool? LoadDisplayReplayNotRunningNotification() => LoadBool("DisplayReplayNotRunningNotification");
+        public void StoreDisplayReplayNotRunningNotification(bool value) => StoreBool("DisplayReplayNotRunningNotification", value);
+        public bool? LoadReplayRecordSystemAudio() => LoadBool("ReplayRecordSystemAudio");
+        public void StoreReplayRecordSystemAudio(bool value) => StoreBool("ReplayRecordSystemAudio", value);
+        public bool? LoadReplayRecordMicAudio() => LoadBool("ReplayRecordMicAudio");
+        public void StoreReplayRecordMicAudio(bool value) => StoreBool("ReplayRecordMicAudio", value);
+        public bool? LoadGifRecordSystemAudio() => LoadBool("GifRecordSystemAudio");
+        public void StoreGifRecordSystemAudio(bool value) => StoreBool("GifRecordSystemAudio", value);
+        public bool? LoadGifRecordMicAudio() => LoadBool("GifRecordMicAudio");
+        public void StoreGifRecordMicAudio(bool value) => StoreBool("GifRecordMicAudio", value);
         public int? LoadResizeMaxSize() => LoadDword("ResizeMaxSize");
         public void StoreResizeMaxSize(int value) => StoreDword("ResizeMaxSize", value);
         public ShortcutKeyAppVariant? LoadShortcutKeyAppVariant() => (ShortcutKeyAppVariant?)LoadDword("ShortcutKeyAppVariant");
         public void StoreShortcutKeyAppVariant(ShortcutKeyAppVariant value) => StoreDword("ShortcutKeyAppVariant", (int)value);
         public MovieResolution LoadGifMovieResolution() => LoadDword("GifMovieResolution") is int height ? MovieResolution.AvailableResolutions.Find(x => x.Height == height) : null;
         public void StoreGifMovieResolution(MovieResolution value) => StoreDword("GifMovieResolution", value.Height);
+
+        private static bool? LoadBool(string name) => LoadDword(name) is int value ? value != 0 : (bool?)null;
+        private static void StoreBool(string name, bool value) => StoreDword(name, value ? 1 : 0);
 
         private static int? LoadDword(string name)
         {
