@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Velretra.MireZo.Model.App;
 using Velretra.MireZo.Model.Service;
 using Velretra.MireZo.Properties;
 using Velretra.Base;
@@ -21,8 +22,8 @@ namespace Velretra.MireZo.UI.App
         private static readonly string ContextMenuAppNameStandard = "Velretra";
         private static readonly string ContextMenuAppNameTeams = "VelretraTeams";
         private static readonly string StartupAppName = "Velretra";
-        private static readonly string ExeFileNameStandard = "Gyazowin.exe";
-        private static readonly string ExeFileNameTeams = "VelretraTeams.exe";
+        private static readonly string ExeFileNameStandard = ClientAppDetector.ExeFileNameStandard;
+        private static readonly string ExeFileNameTeams = ClientAppDetector.ExeFileNameTeams;
         private static readonly string ExeFileNameStation = "MireZo.exe";
 
         private readonly IContextMenuService _contextMenuService;
