@@ -270,7 +270,7 @@ namespace Velretra.MireZo.UI.App
                     HandleUploadFileLaunchMode(launchOption.Arguments[0], true);
                     break;
                 default:
-                    throw new ArgumentException($"Unsupported LaunchMode = ${launchOption.LaunchMode}");
+                    throw new ArgumentException($"Unsupported LaunchMode = {launchOption.LaunchMode}");
             }
         }
 

@@ -219,10 +219,12 @@ namespace Velretra.MireZo.UI.App
                 iconData.TaskbarIconId = (uint)id;
                 iconData.CustomBalloonIconHandle = hIcon;
                 // The shell reads only the members flagged here. Info covers the balloon title,
-                // text and flags.
-                iconData.ValidMembers = IconDataMembers.Info | IconDataMembers.Icon;
+                // text, flags and balloon icon; Icon is left out so the tray icon is kept.
+                iconData.ValidMembers = IconDataMembers.Info;
 
                 NativeMethods.Shell_NotifyIcon(NotifyCommand.Modify, ref iconData);
+                // The shell keeps its own copy of the icon, so the handle made by GetHicon is freed.
+                NativeMethods.DestroyIcon(hIcon);
             }
         }
 

@@ -44,10 +44,11 @@ namespace Velretra.MireZo.UI.Settings {
 
             RootGrid.DataContext = new ShortcutKeyEditViewModel();
 
-            ViewModel.SelectedShortcutKey.Subscribe(x => ShortcutKey = x).AddTo(_disposables);
-            // Subscriptions are released on Unloaded, so after the control has been unloaded once
-            // it no longer pushes picks to ShortcutKey.
-            Unloaded += (_, __) => { _disposables.Dispose(); };
+            // Subscriptions are made on Loaded and released on Unloaded, so a control that is
+            // unloaded and loaded again (a settings tab switched away and back) still pushes picks
+            // to ShortcutKey.
+            Loaded += (_, __) => { ViewModel.SelectedShortcutKey.Subscribe(x => ShortcutKey = x).AddTo(_disposables); };
+            Unloaded += (_, __) => { _disposables.Clear(); };
         }
 
         private void TextBox_PreviewMouseDown(object sender, MouseButtonEventArgs e) {
