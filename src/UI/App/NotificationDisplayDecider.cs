@@ -15,7 +15,7 @@ namespace Velretra.MireZo.UI.App
     {
         private readonly IApiClient _apiClient;
         private readonly ISettingStore _settingStore;
-        private readonly ITimeProvider _timeProvder;
+        private readonly ITimeProvider _timeProvider;
         private readonly bool _isTeams;
         private DeviceResult _prefetchedDeviceResult;
 
@@ -24,7 +24,7 @@ namespace Velretra.MireZo.UI.App
         {
             _apiClient = apiClient;
             _settingStore = settingStore;
-            _timeProvder = timeProvider;
+            _timeProvider = timeProvider;
             _isTeams = isTeams;
         }
 
