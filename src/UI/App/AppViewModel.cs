@@ -121,7 +121,7 @@ namespace Velretra.MireZo.UI.App
             // shown and still ends one-shot modes.
             SubscribeErrorService(errorService, errorDisplayer);
             NotifyIconTitle.Value = clientInfo.IsTeamsInstalled ? Resources.TasktrayToolTipTeams : Resources.TasktrayToolTipStandard;
-            IconForNotifyIcon.Value = GetIconUriForCurrentEnvironment();
+            IconForNotifyIcon.Value = GetIconForCurrentEnvironment();
         }
 
         private void SubscribeErrorService(IErrorService errorService, ErrorDisplayer errorDisplayer)
@@ -165,7 +165,7 @@ namespace Velretra.MireZo.UI.App
         /// Windows 10 and later get one shared notification icon whatever the client; older
         /// versions choose by whether the Teams variant is installed.
         /// </summary>
-        private Icon GetIconUriForCurrentEnvironment()
+        private Icon GetIconForCurrentEnvironment()
         {
             Version osVersion = Environment.OSVersion.Version;
             if (osVersion.Major >= 10)
