@@ -22,7 +22,7 @@ namespace Velretra.MireZo.UI.App
             // Each argument is grouped under the most recent option before it; arguments before
             // any option group under "". Only the first argument after each option is kept, so
             // "/upload_file a b" keeps "a". A repeated option merges into one group.
-            var d = args.GroupBy(s =>
+            var argumentsByOption = args.GroupBy(s =>
             {
                 if (!options.Contains(s)) return key;
                 return key = s;
@@ -30,7 +30,7 @@ namespace Velretra.MireZo.UI.App
 
             // Dictionary order follows first appearance here, so the earliest valid option wins;
             // an upload option with no path is skipped and the next option is tried.
-            foreach (var kv in d)
+            foreach (var kv in argumentsByOption)
             {
                 switch (kv.Key)
                 {
@@ -75,7 +75,7 @@ namespace Velretra.MireZo.UI.App
         private static LaunchOption CreateLaunchOption(LaunchMode mode, string arg)
         {
             // A null argument yields an empty list rather than a list holding null.
-            var list = new List<string>() { };
+            var list = new List<string>();
             if (arg != null)
             {
                 list.Add(arg);
